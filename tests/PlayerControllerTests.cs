@@ -1,0 +1,117 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Each test loads the example's scene and feeds it input lines, as a user of the example would.</summary>
+public class PlayerControllerTests
+{
+    readonly PlayerController player;
+
+    public PlayerControllerTests() {
+        Game.Start();
+        Game.Run("");
+        player = PlayerController.instance;
+    }
+
+    float Speed => player.rb.velocity.magnitude;
+
+    float Pitch => player.armsRoot.localRotation.eulerAngles.x;
+
+    /// <summary>Runs a line frame by frame and returns a value after each frame.</summary>
+    float[] Trace(int frames, string keys, Func<float> value) => Enumerable.Range(0, frames).Select(i => { Game.Run(keys); return value(); }).ToArray();
+
+    [Fact]
+    public void MouseTurnsTheBodyAndPitchesTheViewUpTo90() {
+        Game.Run("mouse 10 5");
+        Assert.Equal(20, player.transform.rotation.eulerAngles.y, 2);
+        Assert.Equal(350, Pitch, 2);
+        Game.Run("mouse 0 -100");
+        Assert.InRange(Pitch, 89.5, 90);
+    }
+
+    [Fact]
+    public void WalkingMovesAlongTheFacingAtASteadySpeed() {
+        Game.Run("mouse -45 0");
+        Game.Run("30 w");
+        Assert.True(player.Walking);
+        Assert.Equal(-4, player.rb.velocity.x, 1);
+        Assert.True(player.transform.position.x < -1.5);
+        Game.Run("30");
+        Assert.False(player.Walking);
+    }
+
+    [Fact]
+    public void ShiftSprintsOnlyWithForwardInputUntilItEases() {
+        Game.Run("mouse 90 0");
+        Game.Run("shift");
+        Game.Run("20 w");
+        Assert.Equal(4, Speed, 1);
+        Game.Run("20 w shift");
+        Assert.Equal(8, Speed, 1);
+        Game.Run("");
+        Game.Run("20 w");
+        Assert.Equal(4, Speed, 1);
+    }
+
+    [Fact]
+    public void CrouchShrinksTheCapsuleLowersAndSlowsTheBodyUntilAJump() {
+        CapsuleCollider capsule = player.GetComponent<CapsuleCollider>();
+        Game.Run("c");
+        Game.Run("60");
+        Assert.Equal(6, capsule.height, 1);
+        Assert.Equal(1, player.transform.position.y, 1);
+        Game.Run("30 w");
+        Assert.Equal(2.33, Speed, 1);
+        Game.Run("space");
+        Game.Run("120");
+        Assert.Equal(12, capsule.height, 1);
+        Assert.Equal(2, player.transform.position.y, 1);
+    }
+
+    [Fact]
+    public void SpaceJumpsFromTheGroundOrWithinCoyoteTimeOnly() {
+        Game.Run("space");
+        Game.Run("2");
+        Assert.InRange(player.rb.velocity.y, 9.5, 10);
+        Assert.True(player.armMotion.transform.localPosition.y < 0);
+        Game.Run("120");
+        Assert.Equal(2, player.transform.position.y, 2);
+
+        player.transform.position = new Vector3(0, 4, 0);
+        Game.Run("space");
+        Game.Run("2");
+        Assert.InRange(player.rb.velocity.y, 9.5, 10);
+
+        Game.Run("120");
+        player.transform.position = new Vector3(0, 10, 0);
+        Game.Run("10");
+        Game.Run("space");
+        Game.Run("2");
+        Assert.True(player.rb.velocity.y < 0);
+    }
+
+    [Fact]
+    public void WalkingSwaysTheViewAndLandingDipsIt() {
+        Func<float> sway = () => Math.Abs(player.armsRoot.position.x - player.transform.position.x);
+        Game.Run("mouse 90 0");
+        Game.Run("60 w");
+        float walking = Trace(60, "w", sway).Max();
+        Game.Run("w shift");
+        Game.Run("60 w");
+        float sprinting = Trace(60, "w", sway).Max();
+        Game.Run("w c");
+        Game.Run("60 w");
+        float crouching = Trace(60, "w", sway).Max();
+        Assert.InRange(walking, 0.05, 0.08);
+        Assert.True(sprinting > walking && crouching < walking);
+
+        Game.Run("space");
+        float nudge = 0;
+        float dip = Trace(160, "", () => {
+            nudge = Math.Max(nudge, player.leftArm.localPosition.y + 0.3f);
+            return player.armsRoot.position.y - player.transform.position.y;
+        }).Min();
+        Assert.True(dip < -0.5 && nudge > 0);
+    }
+}
