@@ -21,6 +21,14 @@ public class PlayerControllerTests
     /// <summary>Runs a line frame by frame and returns a value after each frame.</summary>
     float[] Trace(int frames, string keys, Func<float> value) => Enumerable.Range(0, frames).Select(i => { Game.Run(keys); return value(); }).ToArray();
 
+    /// <summary>Turns, jumps and lands holding Space, then walks holding Space until a climb starts or 120 frames pass.</summary>
+    bool Climbs(string turn, string walk) {
+        Game.Run(turn);
+        Game.Run("space");
+        Game.Run("130 space");
+        return Enumerable.Range(0, 120).Any(i => { Game.Run(walk); return PlayerController.instance.playerAnim.GetBool("climbing"); });
+    }
+
     [Fact]
     public void MouseTurnsTheBodyAndPitchesTheViewUpTo90() {
         Game.Run("mouse 10 5");
@@ -113,5 +121,28 @@ public class PlayerControllerTests
             return player.armsRoot.position.y - player.transform.position.y;
         }).Min();
         Assert.True(dip < -0.5 && nudge > 0);
+    }
+
+    [Fact]
+    public void HoldingSpaceAgainstTheWallClimbsOntoItsTop() {
+        Assert.True(Climbs("", "w space"));
+        Assert.True(player.leftHandIK.active && player.rightHandIK.active && !player.armMotion.active);
+        Assert.InRange(player.leftHandIK.TargetPos.y, 1.4, 1.5);
+        Assert.True((player.rightHandIK.transform.position - player.rightHandIK.TargetPos).magnitude < 1e-3);
+        Game.Run("30");
+        Assert.False(player.playerAnim.GetBool("climbing") || player.leftHandIK.active || player.rightHandIK.active);
+        Assert.Equal(3.5, player.transform.position.y, 1);
+        Assert.True(player.transform.position.z > 6);
+    }
+
+    [Fact]
+    public void NoClimbOnAnUntaggedWallAWallAboveTheHeadOrFacingAway() {
+        Game.wall.tag = "Untagged";
+        Assert.False(Climbs("", "w space"));
+        Game.Start();
+        Game.wall.transform.localScale = new Vector3(6, 10, 4);
+        Assert.False(Climbs("", "w space"));
+        Game.Start();
+        Assert.False(Climbs("mouse 90 0", "s space"));
     }
 }
