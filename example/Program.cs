@@ -26,6 +26,7 @@ public static class Game
 
     public static void Start() {
         SceneManager.loader = Load;
+        Engine.animate = PlayClips;
         SceneManager.LoadScene(0);
     }
 
@@ -101,7 +102,6 @@ public static class Game
         for (int i = 0; i < frames; i++) {
             Input.SetFrame(held, mouseX, mouseY);
             Engine.Frame(1 / 60f);
-            PlayClips(PlayerController.instance);
         }
         return State(PlayerController.instance);
     }
@@ -109,7 +109,8 @@ public static class Game
     /// <summary>
     /// The melee clip moves rigRoot forward for ten frames and back to zero; the climb clip's end event calls DisableHandIK.
     /// </summary>
-    static void PlayClips(PlayerController player) {
+    static void PlayClips() {
+        PlayerController player = PlayerController.instance;
         if (player.playerAnim.GetBool("Melee")) {
             meleeFrame = (meleeFrame + 1) % 11;
             player.rigRoot.localPosition = Vector3.forward * (meleeFrame * 0.1f);

@@ -339,6 +339,11 @@ public class PlayerController : MonoBehaviour
             return;
         }
 
+        // A left click at a target with an Animator within 2 units straight ahead starts the paired melee.
+        if (Input.GetMouseButtonDown(0) && matchedAnimMoveTime <= 0 && !rootMotion && Physics.Raycast(cam.transform.position, cam.transform.forward, out RaycastHit hit, 2f) && hit.transform.GetComponent<Animator>() != null) {
+            BeginMatchedAnim(hit.transform);
+        }
+
         if (Grounded()) {
             // Grounded refills a 0.1 second window, so a jump still works briefly after walking
             // off an edge.

@@ -145,4 +145,39 @@ public class PlayerControllerTests
         Game.Start();
         Assert.False(Climbs("mouse 90 0", "s space"));
     }
+
+    [Fact]
+    public void ClickAtTheTargetBlendsToItThenPlaysPairedMeleeWithRootMotion() {
+        Animator targetAnim = Game.target.GetComponent<Animator>();
+        CapsuleCollider capsule = player.GetComponent<CapsuleCollider>();
+        int[] ids = new int[2];
+        Game.Run("mouse 45 0");
+        for (int i = 0; i < 2; i++) {
+            Game.Run("click");
+            Assert.True(player.rb.isKinematic);
+            Game.Run("8");
+            ids[i] = player.playerAnim.GetInteger("MatchedAnimID");
+            Assert.True(player.playerAnim.GetBool("Melee") && targetAnim.GetBool("Melee"));
+            Assert.Equal(ids[i], targetAnim.GetInteger("MatchedAnimID"));
+            Assert.NotEqual(Vector3.zero, player.rigRoot.localPosition);
+            Assert.True(player.rb.isKinematic && !capsule.enabled);
+            Assert.True((player.transform.position - player.rigRoot.position).magnitude < 1e-3);
+            Game.Run("15");
+            Assert.True(!player.rb.isKinematic && capsule.enabled && player.armMotion.active);
+            Assert.Equal(-1, Vector3.Dot(player.transform.forward, Game.target.transform.forward), 3);
+        }
+        Assert.Equal(new[] { 0, 1 }, ids.OrderBy(id => id));
+    }
+
+    [Fact]
+    public void MeleeFromBehindUsesID2AndAClickWithNothingInReachStartsNothing() {
+        Game.Run("click");
+        Game.Run("10");
+        Assert.False(player.rb.isKinematic || player.playerAnim.GetBool("Melee"));
+        Game.target.transform.rotation = Quaternion.Euler(0, 90, 0);
+        Game.Run("mouse 45 0");
+        Game.Run("click");
+        Game.Run("8");
+        Assert.Equal(2, player.playerAnim.GetInteger("MatchedAnimID"));
+    }
 }

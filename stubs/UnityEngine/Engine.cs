@@ -8,9 +8,12 @@ namespace UnityEngine
     /// <summary>The engine's frame loop, which the host runs.</summary>
     public static class Engine
     {
+        /// <summary>The host's animation step, which plays the clips between Update and LateUpdate.</summary>
+        public static Action animate;
+
         /// <summary>
         /// Awake for each new behaviour; fixed steps (FixedUpdate on all, the physics step) while one is due; then Update on
-        /// all and LateUpdate on all.
+        /// all, the animation step and LateUpdate on all.
         /// </summary>
         public static void Frame(float deltaTime) {
             foreach (MonoBehaviour behaviour in GameObject.Every<MonoBehaviour>().Where(b => !b.awake)) {
@@ -25,6 +28,7 @@ namespace UnityEngine
                 Physics.Step();
             }
             SendAll("Update");
+            animate?.Invoke();
             SendAll("LateUpdate");
         }
 
