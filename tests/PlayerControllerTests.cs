@@ -180,4 +180,31 @@ public class PlayerControllerTests
         Game.Run("8");
         Assert.Equal(2, player.playerAnim.GetInteger("MatchedAnimID"));
     }
+
+    [Fact]
+    public void LineOfSightIsClearUnlessTheWallStandsBetween() {
+        Assert.True(player.IsInLOS(new Vector3(0, 2, -5)));
+        Assert.False(player.IsInLOS(new Vector3(0, 0.5f, 14)));
+    }
+
+    [Fact]
+    public void DeadFreezesThePlayerAndRespawnBringsANewLivingOne() {
+        player.dead = true;
+        Game.Run("30 w mouse 10 10");
+        Assert.Equal(0, player.transform.position.z, 3);
+        Assert.Equal(0, player.transform.rotation.eulerAngles.y, 3);
+        player.Respawn();
+        Game.Run("");
+        PlayerController fresh = PlayerController.instance;
+        Assert.True(player == null && fresh != null && !fresh.dead);
+        Assert.Equal(0, fresh.transform.position.z, 3);
+    }
+
+    [Fact]
+    public void ASecondPlayerControllerDestroysItsOwnObject() {
+        PlayerController second = new GameObject("Second Player").AddComponent<PlayerController>();
+        Game.Run("");
+        Assert.True(second == null);
+        Assert.Same(player, PlayerController.instance);
+    }
 }
