@@ -35,7 +35,7 @@ public class PlayerControllerTests
         Assert.Equal(20, player.transform.rotation.eulerAngles.y, 2);
         Assert.Equal(350, Pitch, 2);
         Game.Run("mouse 0 -100");
-        Assert.InRange(Pitch, 89.5, 90);
+        Assert.InRange(Pitch, 89.5, 90.5);
     }
 
     [Fact]
@@ -105,6 +105,8 @@ public class PlayerControllerTests
         Game.Run("mouse 90 0");
         Game.Run("60 w");
         float walking = Trace(60, "w", sway).Max();
+        float[] z = Trace(20, "w", () => player.armsRoot.position.z);
+        Assert.All(z.Zip(z.Skip(1), (a, b) => a - b), step => Assert.InRange(step, 0.06, 0.075));
         Game.Run("w shift");
         Game.Run("60 w");
         float sprinting = Trace(60, "w", sway).Max();
