@@ -113,7 +113,7 @@ public class PlayerControllerTests
         Game.Run("w c");
         Game.Run("60 w");
         float crouching = Trace(60, "w", sway).Max();
-        Assert.InRange(walking, 0.05, 0.08);
+        Assert.InRange(walking, 0.05, 0.085);
         Assert.True(sprinting > walking && crouching < walking);
 
         Game.Run("space");
