@@ -153,9 +153,9 @@ public class PlayerController : MonoBehaviour
                                     rightHandIK.active = true;
                                     // Sideways axis along the wall; hands go 0.25 to each side of
                                     // the hit and 0.2 out from the face.
-                                    Vector3 norm = Vector3.Cross(normal, Vector3.up);
-                                    leftHandIK.TargetPos = hit.point - norm * 0.25f + (normal * 0.2f);
-                                    rightHandIK.TargetPos = hit.point + norm * 0.25f + (normal * 0.2f);
+                                    Vector3 sideways = Vector3.Cross(normal, Vector3.up);
+                                    leftHandIK.TargetPos = hit.point - sideways * 0.25f + (normal * 0.2f);
+                                    rightHandIK.TargetPos = hit.point + sideways * 0.25f + (normal * 0.2f);
                                     armMotion.Disable();
                                 }
                             }
