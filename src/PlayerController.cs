@@ -467,11 +467,11 @@ public class PlayerController : MonoBehaviour
         // before damping.
         rb.AddForce(moveVec * moveSpeed * Time.fixedDeltaTime, ForceMode.VelocityChange);
 
-        Vector3 deVelocity = rb.velocity;
+        Vector3 dampedVelocity = rb.velocity;
         // Strong horizontal damping, about 60 percent per step at a 0.02 step, caps the top speed.
-        deVelocity.x = Mathf.Lerp(deVelocity.x, 0, Time.fixedDeltaTime * 30f);
-        deVelocity.z = Mathf.Lerp(deVelocity.z, 0, Time.fixedDeltaTime * 30f);
-        rb.velocity = deVelocity;
+        dampedVelocity.x = Mathf.Lerp(dampedVelocity.x, 0, Time.fixedDeltaTime * 30f);
+        dampedVelocity.z = Mathf.Lerp(dampedVelocity.z, 0, Time.fixedDeltaTime * 30f);
+        rb.velocity = dampedVelocity;
 
         if (climbing) {
             rb.MovePosition(Vector3.Slerp(ledgeOrigPos, ledgeClimbPos + Vector3.up * 2, climbTime));
