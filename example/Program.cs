@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The host's part: builds the scene as the scene file and inspector would, runs the engine's frame loop on input lines,
-/// plays the clip parts the jobs need and tells the player's state.
+/// plays the clip parts the scripts wait for and tells the player's state.
 /// </summary>
 public static class Game
 {
